@@ -41,7 +41,8 @@ namespace Jalnevia.Db.Code
             {
                 // The parent is copied rather than changed, so the section at a higher
                 // configuration level keeps its own entries.
-                items = new Dictionary<string, MapItem>((Dictionary<string, MapItem>)parent);
+                var parentItems = (Dictionary<string, MapItem>)parent;
+                items = new Dictionary<string, MapItem>(parentItems, parentItems.Comparer);
             }
 
             MapItem temp;

@@ -46,7 +46,7 @@ namespace Jalnevia.Db.Code
                 IndexReader registry;
                 foreach (DataRow reader in table.Rows)
                 {
-                    if (Convert.ToInt32(reader["pk"]) == 1)
+                    if (Convert.ToInt32(reader["pk"]) > 0)
                     {
                         if (!readerList.TryGetValue("PK", out registry))
                         {

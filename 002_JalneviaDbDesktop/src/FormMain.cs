@@ -216,7 +216,12 @@ namespace Jalnevia.Db.Desktop
 
         private void btnWebSite_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            Process.Start("http://www.syronor.org/jalnevia/db/");
+            const string url = "http://www.syronor.org/jalnevia/db/";
+            // Mono's shell execute no longer opens a URL, so on Unix the desktop's opener gets it.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                Process.Start("xdg-open", url);
+            else
+                Process.Start(url);
         }
 
         private void txtProcedureName_Enter(object sender, EventArgs e)

@@ -22,12 +22,12 @@ namespace Jalnevia.Db
         /// <param name="mapName">Map Name</param>
         /// <param name="message">message</param>
         /// <returns>IObject</returns>
-        public static Code.IObject Connection(string mapName,out string message)
+        public static Code.IObject Connection(string mapName,ref string message)
         {
             // Looks up the map entry by name. The Dictionary indexer throws KeyNotFoundException
             // for a name that is not configured, so the null check in the overload below only
             // covers a null entry passed in directly.
-            return Connection(DBMAP[mapName],out message);
+            return Connection(DBMAP[mapName],ref message);
         }
         /// <summary>
         /// Connect Connection By  Database Map
@@ -35,7 +35,7 @@ namespace Jalnevia.Db
         /// <param name="mapItem">Map Item</param>
         /// <param name="message">message</param>
         /// <returns>IObject</returns>
-        public static Code.IObject Connection(Code.MapItem mapItem, out string message)
+        public static Code.IObject Connection(Code.MapItem mapItem, ref string message)
         {
             // Returns null together with a message when the entry is null or its provider is not
             // recognised; callers must check for null before using the result.
