@@ -82,7 +82,7 @@ namespace Jalnevia.Db.Tests
 
             Db.SelectedItem = "unknown";
             Assert.Equal("No Supported sqlite ProviderName", Code.Text);
-            Assert.Equal(1, Table.Items.Count);
+            Assert.Single(Table.Items);
         }
 
         [Fact]
