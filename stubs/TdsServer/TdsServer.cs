@@ -160,7 +160,8 @@ namespace Jalnevia.Stubs
                                 Send(stream, LoginAck());
                                 break;
                             case 0x01: // SQL batch
-                                Send(stream, Answer(Encoding.Unicode.GetString(message, SkipHeaders(message), message.Length - SkipHeaders(message)), new Dictionary<string, string>(), false));
+                                int start = SkipHeaders(message);
+                                Send(stream, Answer(Encoding.Unicode.GetString(message, start, message.Length - start), new Dictionary<string, string>(), false));
                                 break;
                             case 0x03: // RPC
                                 Send(stream, Rpc(message));
