@@ -99,7 +99,8 @@ namespace Jalnevia.Db.Tests
             var user = cookies.GetCookies(at)["dbcodeu"];
             cookies = new CookieContainer();
             cookies.Add(user);
-            cookies.Add(new Cookie("dbcodep", "changed", "/", at.Host));
+            // the hash of the user and password alone is no key
+            cookies.Add(new Cookie("dbcodep", "4d4167fda048ba371e8c1be21b209dabdefe748fe3d6a84d14862570c7f56f89", "/", at.Host));
             Go(Site + "Index.aspx");
             Assert.Equal("/Login.aspx?err=key-error", at.PathAndQuery);
         }
@@ -152,9 +153,17 @@ namespace Jalnevia.Db.Tests
         public void LogoutClearsTheCookies()
         {
             LogIn();
+            var issued = cookies.GetCookies(at);
+            Assert.True(issued["dbcodep"].HttpOnly);
             Go(Site + "Logout.aspx");
             Assert.Equal("/Login.aspx?err=no-auth-u", at.PathAndQuery);
             Assert.Null(cookies.GetCookies(at)["dbcodeu"]);
+
+            // the key given before the logout no longer opens Index
+            cookies = new CookieContainer();
+            cookies.Add(issued);
+            Go(Site + "Index.aspx");
+            Assert.Equal("/Login.aspx?err=key-error", at.PathAndQuery);
         }
 
         [Fact]

@@ -122,10 +122,9 @@ namespace Jalnevia.Db.Web
                 return;
             }
 
-            string cut = USER_MAP[cu];
-            string cpt = HashToken(cu + cut + cu + cut + cu + cut);
+            string cpt;
 
-            if (cp != cpt)
+            if (!Login.TOKENS.TryGetValue(cp, out cpt) || cpt != cu)
             {
                 Response.Redirect("Login.aspx?err=key-error", true);
             }

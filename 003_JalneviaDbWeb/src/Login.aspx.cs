@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Specialized;
 using System.Configuration;
 using System.Security.Cryptography;
@@ -11,6 +12,8 @@ namespace Jalnevia.Db.Web
     public class Login : Page
     {
         private static NameValueCollection USER_MAP = ConfigurationManager.GetSection("UserMap") as NameValueCollection;
+        // Keys given at login, each with its user; Index accepts only these and Logout removes its own.
+        internal static readonly ConcurrentDictionary<string, string> TOKENS = new ConcurrentDictionary<string, string>();
 
         protected void Page_Load(object sender, EventArgs e)
         {
@@ -47,6 +50,8 @@ namespace Jalnevia.Db.Web
                 var cktoken = new HttpCookie("dbcodeu");
                 cktoken.Path = Request.ApplicationPath;
                 cktoken.Value = cu;
+                cktoken.HttpOnly = true;
+                cktoken.Secure = Request.IsSecureConnection;
                 if (ex_val > 0)
                 {
                     cktoken.Expires = DateTime.Now.AddDays(ex_val);
@@ -54,7 +59,15 @@ namespace Jalnevia.Db.Web
 
                 var ckuser = new HttpCookie("dbcodep");
                 ckuser.Path = Request.ApplicationPath;
-                ckuser.Value = HashToken(cu + cp + cu + cp + cu + cp);
+                ckuser.HttpOnly = true;
+                ckuser.Secure = Request.IsSecureConnection;
+                var salt = new byte[32];
+                using (var rng = RandomNumberGenerator.Create())
+                {
+                    rng.GetBytes(salt);
+                }
+                ckuser.Value = HashToken(cu + cp + Convert.ToBase64String(salt));
+                TOKENS[ckuser.Value] = cu;
                 if (ex_val > 0)
                 {
                     ckuser.Expires = DateTime.Now.AddDays(ex_val);

@@ -11,6 +11,13 @@ namespace Jalnevia.Db.Web
 
         protected void Page_Load(object sender, EventArgs e)
         {
+            HttpCookie old = Request.Cookies["dbcodep"];
+            string user;
+            if (old != null)
+            {
+                Login.TOKENS.TryRemove(old.Value.Trim(), out user);
+            }
+
             HttpCookie cktoken = new System.Web.HttpCookie("dbcodeu");
             cktoken.Path = Request.ApplicationPath;
             cktoken.Value = null;
