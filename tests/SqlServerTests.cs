@@ -41,6 +41,9 @@ namespace Jalnevia.Db.Tests
             Assert.Contains("new System.Data.SqlClient.SqlParameter(\"@Id\", System.Data.SqlDbType.Int)", code);
             Assert.Contains("new System.Data.SqlClient.SqlParameter(\"@Name\", System.Data.SqlDbType.NVarChar)", code);
             Assert.Contains("UPDATE Account SET Name=@Name,Created=@Created WHERE Id=@Id", code);
+            // the identity column is left to the database
+            Assert.Contains("public static int Insert(string name,DateTime created)", code);
+            Assert.Contains("INSERT INTO Account (Name,Created) VALUES (@Name,@Created)", code);
         }
 
         [Fact]
@@ -59,9 +62,15 @@ namespace Jalnevia.Db.Tests
             {
                 var code = Helper.BuildProcedure(db, "countaccounts", "Account", signature.Key);
                 Assert.Contains(signature.Value, code);
-                Assert.Contains("param[1].Direction=System.Data.ParameterDirection.InputOutput;", code);
+                Assert.Contains("param[0].Value=name;", code);
+                Assert.DoesNotContain("param[1].Value=total;", code);
+                Assert.Contains("param[1].Direction=System.Data.ParameterDirection.Output;", code);
                 Assert.Contains("total = (int)param[1].Value;", code);
             }
+            var none = Helper.BuildProcedure(db, "PurgeAccounts", "Account", ProcedureReturnType.Row);
+            Assert.Contains("public Account PurgeAccounts()", none);
+            Assert.Contains("var result = db.GetRow<Account>(\"PurgeAccounts\",true);", none);
+            Assert.DoesNotContain("param", none);
             Assert.Equal("Not Find", Helper.BuildProcedure(db, "NoSuchProcedure", "Account", ProcedureReturnType.Row));
         }
     }

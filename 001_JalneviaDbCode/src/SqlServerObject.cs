@@ -223,9 +223,9 @@ END";
                     item.FieldName = reader.IsDBNull(0) ? "" : reader.GetString(0);
                     item.FieldType = reader.IsDBNull(1) ? "" : reader.GetString(1);
                     item.Description = reader.IsDBNull(2) ? "" : reader.GetString(2);
-                    // The fourth column is read as Int16, and any value above zero marks the
-                    // column as an identity column.
-                    item.IsIdentity = (reader.IsDBNull(3) || reader.GetInt16(3) <= 0) ? false : true;
+                    // The fourth column is smallint colstat, or the int constant 0 before version 9;
+                    // any value above zero marks the column as an identity column.
+                    item.IsIdentity = (reader.IsDBNull(3) || Convert.ToInt32(reader.GetValue(3)) <= 0) ? false : true;
                     result.Add(item);
                 }
             }

@@ -129,6 +129,7 @@ namespace Jalnevia.Db.Code
                     item.Description = item.FieldName;
                     list.Add(item);
                 }
+                reader.Close();
             }
             finally
             {

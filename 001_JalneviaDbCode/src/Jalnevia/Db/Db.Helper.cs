@@ -80,7 +80,7 @@ namespace Jalnevia.Db
         //mapping types
         public static NameValueCollection DBTYPE = System.Configuration.ConfigurationManager.GetSection("DbType") as NameValueCollection??new NameValueCollection();
         //Quick Reader Class
-        public static NameValueCollection QUICKREADER = System.Configuration.ConfigurationManager.GetSection("QuickReader") as NameValueCollection;
+        public static NameValueCollection QUICKREADER = System.Configuration.ConfigurationManager.GetSection("QuickReader") as NameValueCollection??new NameValueCollection();
         //Connection In Paramter
         public static bool ConnectionInParam = System.Configuration.ConfigurationManager.AppSettings["ConnectionInParam"] == "true";
         //Logic Generate Static Object
@@ -371,6 +371,8 @@ namespace Jalnevia.Db
             }
             foreach (var field in Fileds)
             {
+                // The database gives identity columns their value, so Insert leaves them out.
+                if (field.IsIdentity) continue;
                 paramName = ChangeParameterName(field.FieldName);
                 paramNames.Add(string.Format("{0} {1}", field.DataType, paramName));
                 paramDesps.Add(string.Format("    ///<param name=\"{0}\">{1}</param>", paramName, field.Description));
@@ -815,15 +817,14 @@ namespace Jalnevia.Db
                 paramName = ChangeParameterName(paramKey);
                 paramDesps.Add(string.Format("    ///<param name=\"{0}\">{1}</param>", paramName, paramKey));
                 paramSets.Add(string.Format("           {0}", obj.CreateParameter(paramKey,param.FieldType)));
-                // Input values are assigned for every parameter, including output ones, so an out
-                // parameter is also written into param before the call.
-                valueSets.Add(string.Format("        param[{0}].Value={1};", sets, paramName));
+                // Input values are assigned for input parameters only; an out parameter has no value
+                // before the call.
+                if (!param.IsOutput) valueSets.Add(string.Format("        param[{0}].Value={1};", sets, paramName));
                 if (param.IsOutput)
                 {
                     paramNames.Add(string.Format("out {0} {1}", param.DataType, paramName));
-                    // Output parameters are marked InputOutput instead of Output, which means a
-                    // value is sent in as well as read back.
-                    initDirection.Add(string.Format("        param[{0}].Direction=System.Data.ParameterDirection.InputOutput;", sets));
+                    // Output parameters are only read back after the call.
+                    initDirection.Add(string.Format("        param[{0}].Direction=System.Data.ParameterDirection.Output;", sets));
                     // Out values are copied back after the call, inside the same block, by casting
                     // param[n].Value to the mapped type.
                     outValue.Add(string.Format("            {0} = ({1})param[{2}].Value;", paramName, param.DataType, sets));
@@ -867,7 +868,8 @@ namespace Jalnevia.Db
             sb.AppendLine();
             sb.AppendLine("    {");
             // The param array is declared only when the procedure has parameters. With none, the
-            // generated calls still reference param.
+            // generated calls pass no param.
+            string paramArg = paramSets.Count > 0 ? ",param" : "";
             if (paramSets.Count > 0)
             {
                 sb.AppendLine("        var param = new []{");
@@ -893,22 +895,22 @@ namespace Jalnevia.Db
             switch (returnType)
             {
                 case Code.ProcedureReturnType.Row:
-                    sb.AppendLine(string.Format("            var result = db.GetRow<{1}>(\"{0}\",true,param);", proc.Name, tableName));
+                    sb.AppendLine(string.Format("            var result = db.GetRow<{1}>(\"{0}\",true{2});", proc.Name, tableName, paramArg));
                     break;
                 case Code.ProcedureReturnType.List:
-                    sb.AppendLine(string.Format("            var result = db.GetList<{1}>(\"{0}\",true,param);", proc.Name, tableName));
+                    sb.AppendLine(string.Format("            var result = db.GetList<{1}>(\"{0}\",true{2});", proc.Name, tableName, paramArg));
                     break;
                 case Code.ProcedureReturnType.ListArray:
-                    sb.AppendLine(string.Format("            var result = db.GetLists<{1}>(\"{0}\",true,param);", proc.Name, tableName));
+                    sb.AppendLine(string.Format("            var result = db.GetLists<{1}>(\"{0}\",true{2});", proc.Name, tableName, paramArg));
                     break;
                 case Code.ProcedureReturnType.Scalar:
-                    sb.AppendLine(string.Format("            var result = db.GetScalar(\"{0}\",true,param);", proc.Name));
+                    sb.AppendLine(string.Format("            var result = db.GetScalar(\"{0}\",true{1});", proc.Name, paramArg));
                     break;
                 case Code.ProcedureReturnType.Nothing:
-                    sb.AppendLine(string.Format("            db.Execute(\"{0}\",true,param);", proc.Name));
+                    sb.AppendLine(string.Format("            db.Execute(\"{0}\",true{1});", proc.Name, paramArg));
                     break;
                 default:
-                    sb.AppendLine(string.Format("            var result = db.Execute(\"{0}\",true,param);", proc.Name));
+                    sb.AppendLine(string.Format("            var result = db.Execute(\"{0}\",true{1});", proc.Name, paramArg));
                     break;
             }
             if (outValue.Count > 0)
