@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.Configuration;
 using System.Diagnostics;
 using System.Reflection;
-using System.Security.Cryptography;
 using System.Text;
 using System.Web;
 using System.Web.UI;
@@ -78,15 +77,6 @@ namespace Jalnevia.Db.Web
             }
         }
 
-        private static string HashToken(string value)
-        {
-            using (var sha = SHA256.Create())
-            {
-                var bytes = sha.ComputeHash(Encoding.UTF8.GetBytes(value));
-                return BitConverter.ToString(bytes).Replace("-", "").ToLower();
-            }
-        }
-
         private void CheckSecret()
         {
             bool auth_require = "true".Equals(ConfigurationManager.AppSettings["AuthRequire"], StringComparison.OrdinalIgnoreCase);
@@ -122,9 +112,9 @@ namespace Jalnevia.Db.Web
                 return;
             }
 
-            string cpt;
+            string tokenUser;
 
-            if (!Login.TOKENS.TryGetValue(cp, out cpt) || cpt != cu)
+            if (!Login.TOKENS.TryGetValue(cp, out tokenUser) || tokenUser != cu)
             {
                 Response.Redirect("Login.aspx?err=key-error", true);
             }

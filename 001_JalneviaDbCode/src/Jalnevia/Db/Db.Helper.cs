@@ -817,9 +817,6 @@ namespace Jalnevia.Db
                 paramName = ChangeParameterName(paramKey);
                 paramDesps.Add(string.Format("    ///<param name=\"{0}\">{1}</param>", paramName, paramKey));
                 paramSets.Add(string.Format("           {0}", obj.CreateParameter(paramKey,param.FieldType)));
-                // Input values are assigned for input parameters only; an out parameter has no value
-                // before the call.
-                if (!param.IsOutput) valueSets.Add(string.Format("        param[{0}].Value={1};", sets, paramName));
                 if (param.IsOutput)
                 {
                     paramNames.Add(string.Format("out {0} {1}", param.DataType, paramName));
@@ -832,6 +829,8 @@ namespace Jalnevia.Db
                 else
                 {
                     paramNames.Add(string.Format("{0} {1}", param.DataType, paramName));
+                    // Only input parameters get a value before the call.
+                    valueSets.Add(string.Format("        param[{0}].Value={1};", sets, paramName));
                 }
                 sets++;
             }
